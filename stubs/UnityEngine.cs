@@ -27,7 +27,7 @@ public class Object
         GameObject copy = Clone(original as GameObject ?? (original as Component).gameObject, map);
         foreach (var (from, to) in map.Where(p => p.Key is Component))
         {
-            foreach (FieldInfo field in from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (FieldInfo field in from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsAssembly))
             {
                 object value = field.GetValue(from);
                 field.SetValue(to, value is Object o && map.ContainsKey(o) ? map[o] : value);
@@ -201,17 +201,17 @@ public static class Engine
     public static void Frame(float seconds)
     {
         Time.time += seconds * Time.timeScale;
-        foreach (MonoBehaviour script in Object.FindObjectsOfType<MonoBehaviour>().Where(s => !s.started))
+        foreach (MonoBehaviour script in Object.FindObjectsOfType<MonoBehaviour>())
         {
-            script.started = Send(script, "Start");
+            script.started |= Send(script, "Start");
         }
         for (Time.deltaTime = Time.fixedDeltaTime; fixedTime + Time.fixedDeltaTime <= Time.time + 1e-4f; fixedTime += Time.fixedDeltaTime)
         {
-            Array.ForEach(Started(), script => Send(script, "FixedUpdate"));
+            Array.ForEach(Object.FindObjectsOfType<MonoBehaviour>(), script => Send(script, "FixedUpdate"));
             Physics.Step(Time.fixedDeltaTime);
         }
         Time.deltaTime = seconds * Time.timeScale;
-        Array.ForEach(Started(), script => Send(script, "Update"));
+        Array.ForEach(Object.FindObjectsOfType<MonoBehaviour>(), script => Send(script, "Update"));
         routines.RemoveAll(r => r.owner.destroyed);
         foreach (var r in routines.Where(r => r.time <= Time.time + 1e-4f).ToArray())
         {
@@ -221,27 +221,28 @@ public static class Engine
         Input.pressed.Clear();
     }
 
-    internal static MonoBehaviour[] Started() => Object.FindObjectsOfType<MonoBehaviour>().Where(s => s.started).ToArray();
-
+    // Start goes once, before any other message.
     internal static bool Send(MonoBehaviour script, string message, params object[] args)
     {
-        if (script.destroyed || !script.enabled || !script.gameObject.activeInHierarchy) return false;
-        try
-        {
-            script.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, args);
-        }
-        catch (TargetInvocationException e)
-        {
-            Console.WriteLine(e.InnerException);
-        }
+        if (script.destroyed || !script.enabled || !script.gameObject.activeInHierarchy || script.started == (message == "Start")) return false;
+        Safely(() => script.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(script, args));
         return true;
     }
 
-    internal static void Resume(Object owner, IEnumerator routine)
+    internal static void Resume(Object owner, IEnumerator routine) => Safely(() =>
     {
-        if (routine.MoveNext())
+        if (routine.MoveNext()) routines.Add((owner, routine, Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f)));
+    });
+
+    static void Safely(Action action)
+    {
+        try
         {
-            routines.Add((owner, routine, Time.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f)));
+            action();
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine(e.InnerException ?? e);
         }
     }
 }
@@ -340,7 +341,7 @@ public static class Random
     public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
 }
 
-// Bodies of mass 1 rest on colliders without a body; a collider is an axis-aligned box the size of its object's scale.
+// Bodies of mass 1; a collider is an axis-aligned box the size of its object's scale.
 public enum ForceMode { Force, Acceleration }
 
 public class Rigidbody : Component
@@ -402,11 +403,12 @@ public static class Physics
         foreach (Collider c in Object.FindObjectsOfType<Collider>().Where(c => c.Gap(origin, Vector3.zero).sqrMagnitude > 0f))
         {
             float near = 0f, far = maxDistance;
+            Vector3 low = c.transform.position - c.extents - origin, high = c.transform.position + c.extents - origin;
             for (int i = 0; i < 3; i++)
             {
-                float low = (c.transform.position[i] - c.extents[i] - origin[i]) / direction[i], high = (c.transform.position[i] + c.extents[i] - origin[i]) / direction[i];
-                near = Math.Max(near, Math.Min(low, high));
-                far = Math.Min(far, Math.Max(low, high));
+                (float a, float b) = (low[i] / direction[i], high[i] / direction[i]);
+                near = Math.Max(near, Math.Min(a, b));
+                far = Math.Min(far, Math.Max(a, b));
             }
             if (near <= far) return true;
         }
@@ -425,7 +427,7 @@ public static class Physics
         {
             foreach (Collider other in colliders.Where(c => c != trigger && c.Overlaps(trigger) && now.Add((trigger, c)) && !touching.Contains((trigger, c))))
             {
-                Array.ForEach(trigger.gameObject.components.OfType<MonoBehaviour>().Where(s => s.started).ToArray(), script => Engine.Send(script, "OnTriggerEnter", other));
+                Array.ForEach(trigger.gameObject.components.OfType<MonoBehaviour>().ToArray(), script => Engine.Send(script, "OnTriggerEnter", other));
             }
         }
         touching = now;

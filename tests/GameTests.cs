@@ -199,8 +199,7 @@ public class GameTests
         Cursor.lockState = CursorLockMode.None;
         Transform kart = Race(), camera = Find("Main Camera").transform;
         Vector3 behind = kart.position + new Vector3(10f, 5f, 0f);
-        Assert.True(Cursor.lockState == CursorLockMode.Locked && Vector3.Distance(behind, camera.position) < 0.5f);
-        Assert.True(Vector3.Dot(camera.forward, (kart.position - camera.position).normalized) > 0.999f);
+        Assert.True(Cursor.lockState == CursorLockMode.Locked && Vector3.Distance(behind, camera.position) < 0.5f && Vector3.Dot(camera.forward, (kart.position - camera.position).normalized) > 0.999f);
         Do("hold Mouse_X=1", "wait 0.5");
         Assert.True(camera.position.z < behind.z - 2f);
         Do("hold", "wait 3");
