@@ -24,6 +24,7 @@ public static class Program
         {
             Command(line);
         }
+        PlayerPrefs.Save(); // as Unity's player does when it ends
     }
 
     public static void RegisterScenes()

@@ -56,7 +56,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!builders.ContainsKey(sceneName))
             {
-                Debug.Log("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+                Debug.Log("Scene '" + sceneName + "' couldn't be loaded: there is no such scene.");
                 return;
             }
             Engine.objects.ToList().ForEach(g => Object.Destroy(g));

@@ -16,7 +16,7 @@ public class Object
     public string name;
     internal bool destroyed;
 
-    static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
+    static bool Dead(Object o) => o is null || o.destroyed;
     public static bool operator ==(Object a, Object b) => Dead(a) ? Dead(b) : ReferenceEquals(a, b);
     public static bool operator !=(Object a, Object b) => !(a == b);
 
@@ -253,7 +253,7 @@ public struct Vector3
 
     public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
-    public static Vector3 zero => new Vector3(0, 0, 0);
+    public static Vector3 zero => default;
     public static Vector3 one => new Vector3(1, 1, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
     public static Vector3 down => new Vector3(0, -1, 0);

@@ -1,4 +1,4 @@
-// A test for each job of ../shared/jobs.md, through the scenes and typed commands of the start.
+// A test for each job of ../shared/jobs.md, through the start's scenes and commands.
 using System;
 using System.Linq;
 using TMPro;
