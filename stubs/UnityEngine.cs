@@ -359,14 +359,14 @@ public class Rigidbody : Component
         force += away.normalized * explosionForce * Math.Max(0f, 1f - away.magnitude / explosionRadius);
     }
 
-    internal void Step(float dt)
+    internal void Step(float dt, Collider[] colliders)
     {
         velocity += ((useGravity ? Physics.gravity : Vector3.zero) + force) * dt;
         velocity *= Math.Max(0f, 1f - drag * dt);
         force = Vector3.zero;
         transform.position += velocity * dt;
         Collider own = GetComponent<Collider>();
-        foreach (Collider ground in Object.FindObjectsOfType<Collider>().Where(c => !c.isTrigger && Collider.Body(c.transform) == null && own?.Overlaps(c) == true))
+        foreach (Collider ground in colliders.Where(c => !c.isTrigger && Collider.Body(c.transform) == null && own?.Overlaps(c) == true))
         {
             transform.position += Vector3.up * (ground.transform.position.y + ground.extents.y + own.extents.y - transform.position.y);
             velocity.y = Math.Max(velocity.y, 0f);
@@ -420,9 +420,9 @@ public static class Physics
 
     internal static void Step(float dt)
     {
-        Array.ForEach(Object.FindObjectsOfType<Rigidbody>(), body => body.Step(dt));
-        var now = new HashSet<(Collider, Collider)>();
         Collider[] colliders = Object.FindObjectsOfType<Collider>();
+        Array.ForEach(Object.FindObjectsOfType<Rigidbody>(), body => body.Step(dt, colliders));
+        var now = new HashSet<(Collider, Collider)>();
         foreach (Collider trigger in colliders.Where(c => c.isTrigger))
         {
             foreach (Collider other in colliders.Where(c => c != trigger && c.Overlaps(trigger) && now.Add((trigger, c)) && !touching.Contains((trigger, c))))
