@@ -45,7 +45,7 @@ public class Bubble : MonoBehaviour
         Debug.Log("Bubble Burst!");
         if (burstSound != null)
         {
-            burstAudioSource.PlayOneShot(burstSound);
+            AudioSource.PlayClipAtPoint(burstSound, transform.position);
         }
 
         if (burstEffect != null)

@@ -54,14 +54,10 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName)
         {
-            if (!builders.ContainsKey(sceneName))
-            {
-                Debug.Log("Scene '" + sceneName + "' couldn't be loaded: there is no such scene.");
-                return;
-            }
+            Action build = builders[sceneName];
             Engine.objects.ToList().ForEach(g => Object.Destroy(g));
             active.name = sceneName;
-            builders[sceneName]();
+            build();
         }
     }
 }

@@ -93,7 +93,6 @@ public class GameObject : Object
     public static GameObject Find(string name) => FindObjectsOfType<Transform>().FirstOrDefault(t => t.gameObject.name == name)?.gameObject;
 
     public void SetActive(bool value) => activeSelf = value;
-    public bool CompareTag(string tag) => this.tag == tag;
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
     public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -112,7 +111,7 @@ public class Component : Object
 
     public Transform transform => gameObject.transform;
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public bool CompareTag(string tag) => gameObject.CompareTag(tag);
+    public bool CompareTag(string tag) => gameObject.tag == tag;
 }
 
 public class Behaviour : Component
@@ -476,17 +475,27 @@ public static class AudioListener
     public static float volume = 1f;
 }
 
-public class AudioClip : Object { }
+public class AudioClip : Object
+{
+    public float length = 1f;
+}
 
 public class AudioSource : Component
 {
-    public AudioClip clip, oneShot;
+    public AudioClip clip;
     public bool loop, isPlaying;
     public float volume = 1f;
 
     public void Play() => isPlaying = true;
     public void Stop() => isPlaying = false;
-    public void PlayOneShot(AudioClip clip) => oneShot = clip;
+
+    public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+    {
+        AudioSource source = new GameObject("One shot audio").AddComponent<AudioSource>();
+        (source.transform.position, source.clip) = (position, clip);
+        source.Play();
+        Destroy(source.gameObject, clip.length);
+    }
 }
 
 public class ParticleSystem : Component

@@ -164,13 +164,12 @@ public class GameTests
     public void SpearBurstsABubble()
     {
         Transform kart = Race(), ai = Find("AI 1").transform;
-        Bubble bubble = Object.FindObjectsOfType<Bubble>().Single(b => b.transform.parent == ai);
         ai.position = kart.position;
         Do("wait 0.1");
         Assert.False(Logged("Bubble Burst!"));
         ai.position = kart.position + kart.forward * 3f;
         Do("wait 0.05");
-        Assert.True(ai == null && Logged("Bubble Burst!") && bubble.GetComponent<AudioSource>().oneShot == bubble.burstSound);
+        Assert.True(ai == null && Logged("Bubble Burst!") && Playing("Burst"));
         Assert.True(Get<ParticleSystem>("BurstEffect").isPlaying && kart.GetComponent<Rigidbody>().velocity.x > 1f);
         Do("wait 1");
         Assert.Null(Find("BurstEffect"));
