@@ -87,17 +87,17 @@ public class RaceController : MonoBehaviour
     {
         cars.RemoveAll(car => car == null);
 
-        bool aiCarsExist = false;
+        bool playerCarExists = false;
         foreach (var car in cars)
         {
             if (car.GetComponent<KartController>() != null)
             {
-                aiCarsExist = true;
+                playerCarExists = true;
                 break;
             }
         }
 
-        if (!aiCarsExist)
+        if (!playerCarExists)
         {
             LoseRace();
             return;
